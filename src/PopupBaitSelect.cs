@@ -48,15 +48,15 @@ namespace Zalriro
             // Any Type other than Catmint gets the feather toy variant, so Type decides which bait
             // family each button gives.
             FreeBait.onClickAndSoundPlayAsObservable("Button")
-                    .Subscribe(_ => this.setId((Type == Item.Type.Catmint) ? gv.BaitType.CatMint_1 : gv.BaitType.FeatherToy_1))
+                    .Subscribe(_ => this.setId((Type == Item.Type.Catmint) ? gv.BaitType.Free : gv.BaitType.Normal_Feather_Toy))
                     .AddTo(this);
 
             EventBait.onClickAndSoundPlayAsObservable("Button")
-                     .Subscribe(_ => this.setId((Type == Item.Type.Catmint) ? gv.BaitType.CatMint_EX : gv.BaitType.FeatherToy_EX))
+                     .Subscribe(_ => this.setId((Type == Item.Type.Catmint) ? gv.BaitType.Event : gv.BaitType.Great_Feather_Toy))
                      .AddTo(this);
 
             PurchaseBait.onClickAndSoundPlayAsObservable("Button")
-                        .Subscribe(_ => this.setId((Type == Item.Type.Catmint) ? gv.BaitType.CatMint_Paid : gv.BaitType.FeatherToy_Paid))
+                        .Subscribe(_ => this.setId((Type == Item.Type.Catmint) ? gv.BaitType.Purchase : gv.BaitType.Premium_Feather_Toy))
                         .AddTo(this);
         }
 

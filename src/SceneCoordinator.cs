@@ -122,7 +122,7 @@ namespace Zalriro {
 	    /// 初期化処理を行わせます
 	    /// </summary>
 	    /// <returns>The change scene as observable.</returns>
-	    public UniRx.IObservable<Unit> onChangeSceneAsObservable(){
+	    public IObservable<Unit> onChangeSceneAsObservable(){
 	        // Handed out as IObservable so callers can subscribe without emitting events
 	        // themselves.
 	        return OnChangeSceneSubject;

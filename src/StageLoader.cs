@@ -1,3 +1,4 @@
+using System;
 using Davinci.Unity;
 using UnityEngine;
 using Zalriro.Helper;

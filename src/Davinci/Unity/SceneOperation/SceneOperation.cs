@@ -1,0 +1,4 @@
+// Declares the namespace that MainMenu and GameResult import; nothing in it is used.
+namespace Davinci.Unity.SceneOperation
+{
+}
