@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Zalriro;
+
+namespace Example
+{
+	/// <summary>
+	/// The host: starts the server stand-in, loads "Title", runs frames and takes one command a
+	/// line from standard input ("tap NAME", "show") until the input ends.
+	/// </summary>
+	public static class Program
+	{
+		public static void Main(string[] args)
+		{
+			var statePath = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "state.json");
+			var server = new GameServerStandIn(statePath, 0);
+			server.start();
+			GameConfig.Server_Url = "http://127.0.0.1:" + server.Port + "/";
+
+			Scenes.registerAll();
+			SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("scene: " + scene.name);
+			SceneManager.LoadScene("Title");
+			settle();
+
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				var words = line.Trim().Split(' ', 2);
+				if (words[0] == "tap" && words.Length == 2)
+				{
+					tap(words[1]);
+				}
+				else if (words[0] == "show")
+				{
+					show();
+				}
+				else if (words[0].Length > 0)
+				{
+					Console.WriteLine("commands: tap NAME, show");
+				}
+				settle();
+			}
+			server.stop();
+		}
+
+		private static void settle()
+		{
+			// Frames run for half a second of real time, so server answers arrive.
+			EngineHost.runUntil(() => false, 0.5);
+		}
+
+		private static void tap(string name)
+		{
+			var button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(x => x.name == name);
+			Console.WriteLine(button != null && button.click() ? "tapped " + name : "no active button " + name);
+		}
+
+		private static void show()
+		{
+			Console.WriteLine("[" + SceneManager.GetActiveScene().name + "]");
+			foreach (var text in UnityEngine.Object.FindObjectsOfType<Text>().Where(x => x.text.Length > 0))
+			{
+				Console.WriteLine("  " + text.name + ": " + text.text.Replace("\n", " / "));
+			}
+			Console.WriteLine("  buttons: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Button>().Where(x => x.interactable).Select(x => x.name)));
+			var dialog = UnityEngine.Object.FindObjectOfType<MessageBox>();
+			if (dialog != null && dialog.IsOpen)
+			{
+				Console.WriteLine("  dialog: " + dialog.TitleText + " - " + dialog.MessageText.Replace("\n", " / "));
+			}
+		}
+	}
+}
