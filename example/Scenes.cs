@@ -82,7 +82,10 @@ namespace Example
 				for (int i = 0; i < 3; i++)
 				{
 					var info = Activator.CreateInstance(infoType, true);
-					set(info, "Animation", child(root, "NewCatAnimation" + i).AddComponent<Animation>());
+					// The new-cat animation lasts New_Cat_Get_Time (4.5 s), longer than a menu sound.
+					var animation = child(root, "NewCatAnimation" + i).AddComponent<Animation>();
+					animation.length = 4.5f;
+					set(info, "Animation", animation);
 					set(info, "NewCatImage", child(root, "NewCatImage" + i).AddComponent<Image>());
 					animations.SetValue(info, i);
 				}
@@ -109,7 +112,10 @@ namespace Example
 		/// </summary>
 		public static void set(object target, string field, object value)
 		{
-			target.GetType().GetField(field, Field_Flags).SetValue(target, value);
+			// Private fields of a base class are found on that class.
+			var type = target.GetType();
+			while (type.GetField(field, Field_Flags) == null && type.BaseType != null) type = type.BaseType;
+			type.GetField(field, Field_Flags).SetValue(target, value);
 		}
 
 		private static GameObject child(GameObject parent, string name)

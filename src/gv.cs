@@ -20,7 +20,7 @@ namespace Zalriro {
 			// monotonic Stopwatch, so changing the device clock does not shift it. Reading Now
 			// before the first set returns DateTime.MinValue plus elapsed ticks, and the Stopwatch
 			// is still null at that point.
-			get { return lastServerTime.AddTicks(nowTimer.ElapsedTicks); }
+			get { return lastServerTime.AddTicks(nowTimer.Elapsed.Ticks); }
 			// Setting Now rebases the clock: the Stopwatch is created once and then reset and
 			// restarted on each sync, so elapsed time always counts from the latest server time.
 			set { lastServerTime = value; nowTimer = nowTimer ?? new Stopwatch(); nowTimer.Reset(); nowTimer.Start(); }

@@ -28,8 +28,6 @@ namespace Zalriro
 
 		private List<GameObject> MenuStack { get; set; }
 
-		private GameObject ActivePopup { get; set; }
-
 		/// <summary>
 		/// Name of the menu on top, null when none is open.
 		/// </summary>
@@ -131,11 +129,7 @@ namespace Zalriro
 		/// </summary>
 		public void closePopupWindow()
 		{
-			if (this.ActivePopup != null)
-			{
-				this.ActivePopup.SetActive(false);
-				this.ActivePopup = null;
-			}
+			this.Popups.ForEach(x => x.SetActive(false));
 		}
 
 		/// <summary>
@@ -161,7 +155,6 @@ namespace Zalriro
 		{
 			var popup = this.Popups.First(x => x.name == name);
 			this.closePopupWindow();
-			this.ActivePopup = popup;
 			popup.SetActive(true);
 		}
 	}
