@@ -28,7 +28,6 @@ namespace GameServer
 		readonly JObject state;
 		readonly object gate = new object();
 		HttpListener listener;
-		Thread thread;
 
 		/// <summary>
 		/// A server answering from the state file (read once; never written); port 0 picks a free port.
@@ -54,24 +53,22 @@ namespace GameServer
 			this.listener = new HttpListener();
 			this.listener.Prefixes.Add("http://127.0.0.1:" + this.Port + "/");
 			this.listener.Start();
-			this.thread = new Thread(this.serve) { IsBackground = true };
-			this.thread.Start();
+			new Thread(this.serve) { IsBackground = true }.Start();
 		}
 
 		public void stop()
 		{
 			if (this.listener == null) { return; }
 			this.listener.Close();
-			this.thread.Join();
 			this.listener = null;
 		}
 
 		void serve()
 		{
-			while (true) {
-				HttpListenerContext context;
-				try { context = this.listener.GetContext(); } catch (Exception) { return; }
-				this.handle(context);
+			var listener = this.listener;
+			while (listener.IsListening) {
+				// A request still open when the server stops fails here, not in the process.
+				try { this.handle(listener.GetContext()); } catch (Exception) { }
 			}
 		}
 
