@@ -34,7 +34,8 @@ namespace Zalriro
 			int maxCombo, int perfect, int great, int good, int bad, int miss, int reserved, int difficulty, int totalNoteCount,
 			string[] catIds, int[] catCounts, bool uploaded, bool luckyChance)
 		{
-			return post<UploadMissionResultResponse>("uploadMissionResult", new {
+			return post<UploadMissionResultResponse>("uploadMissionResult", new
+			{
 				SessionId = gv.Instance.SessionId,
 				MusicId = musicId,
 				StageId = stageId,
@@ -75,26 +76,44 @@ namespace Zalriro
 		{
 			var url = GameConfig.Server_Url + endpoint;
 			var json = JsonConvert.SerializeObject(body);
-			return Observable.Start(() => {
+			return Observable.Start(() =>
+			{
 				HttpResponseMessage response;
 				string text;
-				try {
+				try
+				{
 					response = Client.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result;
 					text = response.Content.ReadAsStringAsync().Result;
-				} catch (Exception e) {
+				}
+				catch (Exception e)
+				{
 					throw new DavinciException(ErrorCode.Network_Error, "No answer from " + url, e);
 				}
 
 				JObject answer = null;
-				try { answer = JObject.Parse(text); } catch (JsonException) { }
+				try
+				{
+					answer = JObject.Parse(text);
+				}
+				catch (JsonException)
+				{
+				}
 
 				var errorName = (string)answer?["ErrorCode"];
-				if (errorName != null) {
+				if (errorName != null)
+				{
 					ErrorCode code;
-					if (!Enum.TryParse(errorName, out code)) { code = ErrorCode.Server_Error; }
-					if (code != ErrorCode.None) { throw new DavinciException(code, url + " answered " + errorName); }
+					if (!Enum.TryParse(errorName, out code))
+					{
+						code = ErrorCode.Server_Error;
+					}
+					if (code != ErrorCode.None)
+					{
+						throw new DavinciException(code, url + " answered " + errorName);
+					}
 				}
-				if (!response.IsSuccessStatusCode || answer == null) {
+				if (!response.IsSuccessStatusCode || answer == null)
+				{
 					throw new DavinciException(ErrorCode.Server_Error, url + " answered HTTP " + (int)response.StatusCode);
 				}
 				return JsonConvert.DeserializeObject<T>(text);
