@@ -22,10 +22,6 @@ namespace UniRx
 
 		public static IObservable<T> Empty<T>() => Rx.Empty<T>();
 
-		public static IObservable<T> Throw<T>(Exception error) => Rx.Throw<T>(error);
-
-		public static IObservable<T> Never<T>() => Rx.Never<T>();
-
 		/// <summary>Runs the function on the thread pool and emits its result.</summary>
 		public static IObservable<T> Start<T>(Func<T> function) => Rx.Start(function);
 
@@ -67,19 +63,9 @@ namespace UniRx
 
 		public static IObservable<T> Finally<T>(this IObservable<T> source, Action finallyAction) => Rx.Finally(source, finallyAction);
 
-		public static IObservable<T> Catch<T, TException>(this IObservable<T> source, Func<TException, IObservable<T>> errorHandler)
-			where TException : Exception => Rx.Catch(source, errorHandler);
-
-		/// <summary>The first value, then completion (an error when the source is empty). Does not block.</summary>
-		public static IObservable<T> First<T>(this IObservable<T> source) => Rx.FirstAsync(source);
-
-		public static IObservable<T> AsObservable<T>(this IObservable<T> source) => Rx.AsObservable(source);
-
 		public static IObservable<T> DistinctUntilChanged<T>(this IObservable<T> source) => Rx.DistinctUntilChanged(source);
 
 		// ---- subscribing (an error nobody handles is thrown) ----
-
-		public static IDisposable Subscribe<T>(this IObservable<T> source) => RxSubscribe.Subscribe(source);
 
 		public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => RxSubscribe.Subscribe(source, onNext);
 
@@ -89,7 +75,5 @@ namespace UniRx
 		public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) =>
 			RxSubscribe.Subscribe(source, onNext, onCompleted);
 
-		public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) =>
-			RxSubscribe.Subscribe(source, onNext, onError, onCompleted);
 	}
 }

@@ -15,11 +15,9 @@ namespace UniRx
 		T this[int index] { get; }
 	}
 
-	/// <summary>A list that reports count changes.</summary>
+	/// <summary>A list (the game only reads it).</summary>
 	public class ReactiveCollection<T> : Collection<T>, IReadOnlyReactiveCollection<T>
 	{
-		private RxSubject.Subject<int> countChanged;
-
 		public ReactiveCollection()
 		{
 		}
@@ -27,46 +25,11 @@ namespace UniRx
 		public ReactiveCollection(IEnumerable<T> collection) : base(new List<T>(collection))
 		{
 		}
-
-		/// <summary>The new count after each change of it.</summary>
-		public IObservable<int> ObserveCountChanged() => this.countChanged ??= new RxSubject.Subject<int>();
-
-		protected override void InsertItem(int index, T item)
-		{
-			base.InsertItem(index, item);
-			this.countChanged?.OnNext(this.Count);
-		}
-
-		protected override void RemoveItem(int index)
-		{
-			base.RemoveItem(index);
-			this.countChanged?.OnNext(this.Count);
-		}
-
-		protected override void ClearItems()
-		{
-			var before = this.Count;
-			base.ClearItems();
-			if (before > 0) this.countChanged?.OnNext(this.Count);
-		}
 	}
 
 	public readonly struct DictionaryAddEvent<TKey, TValue>
 	{
 		public DictionaryAddEvent(TKey key, TValue value)
-		{
-			this.Key = key;
-			this.Value = value;
-		}
-
-		public TKey Key { get; }
-
-		public TValue Value { get; }
-	}
-
-	public readonly struct DictionaryRemoveEvent<TKey, TValue>
-	{
-		public DictionaryRemoveEvent(TKey key, TValue value)
 		{
 			this.Key = key;
 			this.Value = value;
@@ -107,21 +70,15 @@ namespace UniRx
 
 		IObservable<DictionaryReplaceEvent<TKey, TValue>> ObserveReplace();
 
-		IObservable<DictionaryRemoveEvent<TKey, TValue>> ObserveRemove();
-
-		IObservable<Unit> ObserveReset();
-
 		IObservable<int> ObserveCountChanged();
 	}
 
-	/// <summary>A dictionary that reports adds, replacements, removals, clears and count changes.</summary>
+	/// <summary>A dictionary that reports adds, replacements and count changes.</summary>
 	public class ReactiveDictionary<TKey, TValue> : IReadOnlyReactiveDictionary<TKey, TValue>
 	{
 		private readonly Dictionary<TKey, TValue> inner = new Dictionary<TKey, TValue>();
 		private RxSubject.Subject<DictionaryAddEvent<TKey, TValue>> added;
 		private RxSubject.Subject<DictionaryReplaceEvent<TKey, TValue>> replaced;
-		private RxSubject.Subject<DictionaryRemoveEvent<TKey, TValue>> removed;
-		private RxSubject.Subject<Unit> reset;
 		private RxSubject.Subject<int> countChanged;
 
 		public int Count => this.inner.Count;
@@ -155,19 +112,10 @@ namespace UniRx
 			this.countChanged?.OnNext(this.inner.Count);
 		}
 
-		public bool Remove(TKey key)
-		{
-			if (!this.inner.Remove(key, out var value)) return false;
-			this.removed?.OnNext(new DictionaryRemoveEvent<TKey, TValue>(key, value));
-			this.countChanged?.OnNext(this.inner.Count);
-			return true;
-		}
-
 		public void Clear()
 		{
 			var before = this.inner.Count;
 			this.inner.Clear();
-			this.reset?.OnNext(Unit.Default);
 			if (before > 0) this.countChanged?.OnNext(0);
 		}
 
@@ -176,11 +124,6 @@ namespace UniRx
 
 		public IObservable<DictionaryReplaceEvent<TKey, TValue>> ObserveReplace() =>
 			this.replaced ??= new RxSubject.Subject<DictionaryReplaceEvent<TKey, TValue>>();
-
-		public IObservable<DictionaryRemoveEvent<TKey, TValue>> ObserveRemove() =>
-			this.removed ??= new RxSubject.Subject<DictionaryRemoveEvent<TKey, TValue>>();
-
-		public IObservable<Unit> ObserveReset() => this.reset ??= new RxSubject.Subject<Unit>();
 
 		/// <summary>The new count after each change of it.</summary>
 		public IObservable<int> ObserveCountChanged() => this.countChanged ??= new RxSubject.Subject<int>();

@@ -287,7 +287,6 @@ namespace UnityEngine
 					if (!c.waitingFor.done) return;
 					c.waitingFor = null;
 				}
-				if (now + 1e-6 < c.resumeAt) return;
 				var top = c.stack.Peek();
 				bool moved;
 				try
@@ -316,9 +315,6 @@ namespace UnityEngine
 				}
 				switch (top.Current)
 				{
-					case WaitForSeconds wait:
-						c.resumeAt = now + wait.seconds;
-						return;
 					case Coroutine other:
 						c.waitingFor = other;
 						continue;
@@ -335,11 +331,6 @@ namespace UnityEngine
 		{
 			c.done = true;
 			coroutines.Remove(c);
-		}
-
-		internal static void stopCoroutine(Coroutine c)
-		{
-			if (c != null && !c.done) finish(c);
 		}
 
 		internal static void stopCoroutines(MonoBehaviour owner)

@@ -2,7 +2,7 @@
 // Nothing is heard or drawn: playing lasts its length in frame time.
 namespace UnityEngine
 {
-	/// <summary>Plays a clip: isPlaying from Play until the clip's length of frame time passed (looping: until Stop).</summary>
+	/// <summary>Plays a clip: isPlaying from Play until the clip's length of frame time passed (looping: for good).</summary>
 	public class AudioSource : Behaviour
 	{
 		[SerializeField] private AudioClip m_Clip;
@@ -22,8 +22,6 @@ namespace UnityEngine
 			this.playing = this.m_Clip != null;
 			this.playedAt = EngineHost.now;
 		}
-
-		public void Stop() => this.playing = false;
 
 		public bool isPlaying => this.playing && !this.destroyed && (this.m_Loop || EngineHost.now < this.playedAt + this.m_Clip.length - 1e-6);
 	}

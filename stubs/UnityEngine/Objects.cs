@@ -70,8 +70,6 @@ namespace UnityEngine
 		internal bool keepOnLoad;
 		private bool active = true;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -112,8 +110,6 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type) => this.components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
 
-		public T GetComponentInChildren<T>(bool includeInactive = false) => this.GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			var found = new List<T>();
@@ -152,8 +148,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => this.owner.GetComponent<T>();
 
-		public T GetComponentInChildren<T>(bool includeInactive = false) => this.owner.GetComponentInChildren<T>(includeInactive);
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => this.owner.GetComponentsInChildren<T>(includeInactive);
 	}
 
@@ -183,10 +177,6 @@ namespace UnityEngine
 		internal bool started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.startCoroutine(this, routine);
-
-		public void StopCoroutine(Coroutine routine) => EngineHost.stopCoroutine(routine);
-
-		public void StopAllCoroutines() => EngineHost.stopCoroutines(this);
 	}
 
 	/// <summary>Position, scale and the parent/child hierarchy (no rotation).</summary>
@@ -223,10 +213,6 @@ namespace UnityEngine
 			parent?.children.Add(this);
 		}
 
-		public int childCount => this.children.Count;
-
-		public Transform GetChild(int index) => this.children[index];
-
 		/// <summary>The direct child with that name, or null.</summary>
 		public Transform Find(string name) => this.children.FirstOrDefault(c => c.name == name);
 
@@ -249,20 +235,11 @@ namespace UnityEngine
 			get => this.parentTransform == null ? this.m_LocalPosition : this.parentTransform.position + Vector3.scale(this.parentTransform.lossyScale, this.m_LocalPosition);
 			set => this.m_LocalPosition = this.parentTransform == null ? value : Vector3.divide(value - this.parentTransform.position, this.parentTransform.lossyScale);
 		}
-
-		internal Transform root => this.parentTransform == null ? this : this.parentTransform.root;
 	}
 
 	/// <summary>An asset class whose fields are data (loaded from JSON by Resources.Load).</summary>
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject
-		{
-			var instance = (T)Activator.CreateInstance(typeof(T), true);
-			awaken(instance);
-			return instance;
-		}
-
 		internal static void awaken(ScriptableObject instance)
 		{
 			EngineHost.send(instance, "Awake");
@@ -292,21 +269,12 @@ namespace UnityEngine
 	/// <summary>Base of the values a coroutine may yield.</summary>
 	public class YieldInstruction { }
 
-	/// <summary>Waits the given seconds of frame time.</summary>
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal readonly float seconds;
-
-		public WaitForSeconds(float seconds) => this.seconds = seconds;
-	}
-
 	/// <summary>A running coroutine; yielding it waits for its end.</summary>
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
-		internal double resumeAt;
 		internal Coroutine waitingFor;
 		internal int lastFrame = -1;
 	}
@@ -315,12 +283,7 @@ namespace UnityEngine
 	public sealed class SerializeField : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class MultilineAttribute : Attribute
-	{
-		public MultilineAttribute() { }
-
-		public MultilineAttribute(int lines) { }
-	}
+	public sealed class MultilineAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
@@ -331,27 +294,12 @@ namespace UnityEngine
 	}
 
 	[Serializable]
-	public struct Vector2 : IEquatable<Vector2>
+	public struct Vector2
 	{
 		public float x;
 		public float y;
 
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
-
-		public static Vector2 zero => new Vector2(0, 0);
-		public static Vector2 one => new Vector2(1, 1);
-
-		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator *(float d, Vector2 a) => a * d;
-		public static bool operator ==(Vector2 a, Vector2 b) => a.x == b.x && a.y == b.y;
-		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
-
-		public bool Equals(Vector2 other) => this == other;
-		public override bool Equals(object other) => other is Vector2 v && this == v;
-		public override int GetHashCode() => HashCode.Combine(this.x, this.y);
-		public override string ToString() => $"({this.x:F1}, {this.y:F1})";
 	}
 
 	[Serializable]

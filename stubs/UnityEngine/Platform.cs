@@ -17,7 +17,7 @@ namespace UnityEngine
 	/// <summary>Key-value store; in memory, or kept in the JSON file at FilePath (saved on each change).</summary>
 	public static class PlayerPrefs
 	{
-		private static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+		private static readonly Dictionary<string, string> values = new Dictionary<string, string>();
 		private static readonly object gate = new object();
 		private static string filePath;
 
@@ -34,10 +34,7 @@ namespace UnityEngine
 					if (value == null || !File.Exists(value)) return;
 					using var document = JsonDocument.Parse(File.ReadAllText(value));
 					foreach (var property in document.RootElement.EnumerateObject())
-					{
-						if (property.Value.ValueKind == JsonValueKind.String) values[property.Name] = property.Value.GetString();
-						else if (property.Value.TryGetInt32(out int number)) values[property.Name] = number;
-					}
+						values[property.Name] = property.Value.GetString();
 				}
 			}
 		}
@@ -49,23 +46,14 @@ namespace UnityEngine
 
 		public static void DeleteKey(string key) => change(() => values.Remove(key));
 
-		public static void DeleteAll() => change(values.Clear);
-
 		public static void SetString(string key, string value) => change(() => values[key] = value ?? "");
 
 		public static string GetString(string key, string defaultValue = "")
 		{
-			lock (gate) return values.TryGetValue(key, out var value) && value is string s ? s : defaultValue;
+			lock (gate) return values.TryGetValue(key, out var value) ? value : defaultValue;
 		}
 
-		public static void SetInt(string key, int value) => change(() => values[key] = value);
-
-		public static int GetInt(string key, int defaultValue = 0)
-		{
-			lock (gate) return values.TryGetValue(key, out var value) && value is int i ? i : defaultValue;
-		}
-
-		public static void Save()
+		private static void save()
 		{
 			lock (gate)
 			{
@@ -79,7 +67,7 @@ namespace UnityEngine
 		private static void change(Action action)
 		{
 			lock (gate) action();
-			Save();
+			save();
 		}
 
 		internal static void resetForHost()
@@ -95,7 +83,7 @@ namespace UnityEngine
 	/// <summary>Loads assets from the Resources folder beside the program.</summary>
 	public static class Resources
 	{
-		private static readonly string[] Text_Extensions = { ".txt", ".tsv", ".csv" };
+		private static readonly string[] Text_Extensions = { ".txt", ".json" };
 
 		public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
@@ -107,7 +95,7 @@ namespace UnityEngine
 			var assetName = Path.GetFileName(path);
 			if (typeof(TextAsset).IsAssignableFrom(type))
 			{
-				var file = Text_Extensions.Select(e => fullPath + e).FirstOrDefault(File.Exists) ?? anyFile(fullPath);
+				var file = Text_Extensions.Select(e => fullPath + e).FirstOrDefault(File.Exists);
 				return file == null ? null : (T)(Object)new TextAsset(File.ReadAllText(file)) { name = assetName };
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
@@ -127,13 +115,6 @@ namespace UnityEngine
 				return placeholder;
 			}
 			return null;
-		}
-
-		private static string anyFile(string fullPath)
-		{
-			var directory = Path.GetDirectoryName(fullPath);
-			if (!Directory.Exists(directory)) return null;
-			return Directory.GetFiles(directory, Path.GetFileName(fullPath) + ".*").OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault();
 		}
 
 		private static void fill(object target, JsonElement json)
@@ -197,7 +178,6 @@ namespace UnityEngine
 	{
 		English = 10,
 		Japanese = 22,
-		Unknown = 42,
 	}
 
 	public static class Application
@@ -250,72 +230,44 @@ namespace UnityEngine
 	{
 		public static float Floor(float f) => (float)Math.Floor(f);
 		public static int Max(int a, int b) => Math.Max(a, b);
-		public static float Max(float a, float b) => Math.Max(a, b);
 		public static int Min(int a, int b) => Math.Min(a, b);
-		public static float Min(float a, float b) => Math.Min(a, b);
-		public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
-		public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-		public static float Clamp01(float value) => Clamp(value, 0f, 1f);
+		public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-		public static int Abs(int value) => Math.Abs(value);
-		public static float Abs(float f) => Math.Abs(f);
 	}
 
 	public static class Random
 	{
-		private static System.Random generator = new System.Random();
-
 		/// <summary>An int in [min, max) (min when max &lt;= min).</summary>
-		public static int Range(int min, int max) => max <= min ? min : generator.Next(min, max);
-
-		/// <summary>A float in [min, max].</summary>
-		public static float Range(float min, float max) => min + (float)generator.NextDouble() * (max - min);
-
-		public static void InitState(int seed) => generator = new System.Random(seed);
+		public static int Range(int min, int max) => max <= min ? min : System.Random.Shared.Next(min, max);
 	}
 
 	public enum LogType
 	{
 		Error = 0,
-		Assert = 1,
-		Warning = 2,
 		Log = 3,
-		Exception = 4,
 	}
 
 	public interface ILogger
 	{
-		/// <summary>The least severe type still written (default Warning: plain logs are dropped).</summary>
-		LogType filterLogType { get; set; }
-
 		void Log(object message);
 
 		void Log(LogType logType, object message);
 	}
 
-	/// <summary>Writes log lines to standard error.</summary>
+	/// <summary>Writes errors to standard error; plain log lines are dropped.</summary>
 	internal sealed class StandInLogger : ILogger
 	{
-		public LogType filterLogType { get; set; } = LogType.Warning;
-
 		public void Log(object message) => this.Log(LogType.Log, message);
 
 		public void Log(LogType logType, object message)
 		{
-			if (logType != LogType.Exception && this.filterLogType != LogType.Exception && logType > this.filterLogType) return;
-			Console.Error.WriteLine(logType == LogType.Log ? $"{message}" : $"{logType}: {message}");
+			if (logType != LogType.Log) Console.Error.WriteLine($"{logType}: {message}");
 		}
 	}
 
 	public static class Debug
 	{
 		public static ILogger logger { get; } = new StandInLogger();
-
-		public static void Log(object message) => logger.Log(LogType.Log, message);
-
-		public static void LogWarning(object message) => logger.Log(LogType.Warning, message);
-
-		public static void LogError(object message) => logger.Log(LogType.Error, message);
 	}
 
 	/// <summary>Android bridge: static calls go to the stand-in object registered for the Java class name.</summary>
@@ -331,16 +283,9 @@ namespace UnityEngine
 
 		public AndroidJavaClass(string className)
 		{
-			lock (standIns)
-				if (!standIns.TryGetValue(className, out this.standIn))
-					throw new InvalidOperationException("AndroidJavaClass: no stand-in registered for " + className);
+			if (!standIns.TryGetValue(className, out this.standIn))
+				throw new InvalidOperationException("AndroidJavaClass: no stand-in registered for " + className);
 			this.className = className;
-		}
-
-		/// <summary>Host side: the object whose public methods answer that Java class's static calls.</summary>
-		public static void register(string className, object standIn)
-		{
-			lock (standIns) standIns[className] = standIn;
 		}
 
 		public T CallStatic<T>(string methodName, params object[] args) => (T)this.call(methodName, args);

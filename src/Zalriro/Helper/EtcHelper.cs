@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Davinci.Unity;
+using Davinci.Unity.Extensions;
 using UniRx;
 using UnityEngine;
 
@@ -50,15 +52,8 @@ namespace Zalriro.Helper
 		{
 			return Observable.Defer(() =>
 			{
-				var from = target.transform.localScale;
-				var to = new Vector3(x, y, from.z);
-				var start = Time.time;
-				return Observable.EveryUpdate()
-					.Select(_ => duration > 0f ? Mathf.Clamp01((Time.time - start) / duration) : 1f)
-					.Do(t => target.transform.localScale = from + (to - from) * t)
-					.Where(t => t >= 1f)
-					.Take(1)
-					.AsUnitObservable();
+				target.ScaleTo(x, y, duration);
+				return Alarm.timer(duration);
 			});
 		}
 
