@@ -22,6 +22,8 @@ namespace Example
 			server.start();
 			GameConfig.Server_Url = "http://127.0.0.1:" + server.Port + "/";
 
+			// The device's saved PlayerPrefs: a file beside the built program.
+			PlayerPrefs.FilePath = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
 			Scenes.registerAll();
 			SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("scene: " + scene.name);
 			SceneManager.LoadScene("Title");

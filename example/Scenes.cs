@@ -40,14 +40,21 @@ namespace Example
 					.Select(name => child(controller.gameObject, name)).ToList();
 				controller.Popups = new[] { "ShopSelect", "BaitSelect", "CatDetail" }.Select(name => child(controller.gameObject, name)).ToList();
 				controller.NewsList.transform.SetParent(controller.Menus.First(x => x.name == "News").transform);
-				controller.Menus.First(x => x.name == "Options").AddComponent<OptionsMenu>();
+				set(controller.Menus.First(x => x.name == "Options").AddComponent<OptionsMenu>(), "Credit", "Music, art and program: the Zalriro team");
 				controller.Popups.First(x => x.name == "ShopSelect").AddComponent<PopupShopSelect>();
 				controller.Popups.First(x => x.name == "BaitSelect").AddComponent<PopupBaitSelect>();
+				// One blank rarity sprite a gv.CatRare value.
+				var detail = controller.Popups.First(x => x.name == "CatDetail").AddComponent<PopupCatDetail>();
+				foreach (var field in new[] { "RareObjs", "RarityFrames", "RarityDecorations", "RaritySymbols" })
+				{
+					set(detail, field, Enum.GetNames(typeof(gv.CatRare)).Select((_, i) => new Sprite { name = field + i }).ToArray());
+				}
 				controller.Popups.ForEach(x => x.SetActive(false));
 				controller.Menus.ForEach(x => x.SetActive(false));
 			});
 
-			add<Status>("Status");
+			// The limited cat food label sits on its button.
+			add<Status>("Status", status => status.transform.Find("LimitCatFood").SetParent(status.transform.Find("LimitCatFoodButton")));
 			return add<MainMenu>("MainMenu", menu =>
 			{
 				set(menu, "EncounterableCats", Enumerable.Range(0, 3).Select(i => child(menu.gameObject, "Cat" + i).AddComponent<DictionaryCatNode>()).ToArray());
@@ -72,7 +79,18 @@ namespace Example
 			return add<GameResult>("GameResult", result =>
 			{
 				var root = result.gameObject;
-				set(result, "RankObjs", Enumerable.Range(0, 5).Select(i => child(root, "Rank" + i)).ToArray());
+				// Every window starts hidden, with its buttons inside it; GameResult shows each one.
+				foreach (var (window, buttons) in new[] { ("LuckyChanceWindow", "PlayLuckyChance BackButtonLuckyChance"),
+					("StartDashSalePopup", "StartDashSaleBuyButton StartDashSaleCloseButton"), ("GetCatsWindow", "LeftButton RightButton") })
+				{
+					foreach (var button in buttons.Split(' ')) root.transform.Find(button).SetParent(root.transform.Find(window));
+				}
+				foreach (var window in new[] { "HiscoreWindow", "GetCatsWindow", "GetBaitWindow", "BeatGaugeUpPopUp", "LuckyChanceWindow", "StartDashSalePopup",
+					"NekoScoreBonusText", "LevelUp", "NewCatWindow", "GetNewCatEffect" })
+				{
+					root.transform.Find(window).gameObject.SetActive(false);
+				}
+				set(result, "RankObjs", Enumerable.Range(0, 5).Select(i => hidden(child(root, "Rank" + i))).ToArray());
 				set(result, "RarityFrames", Enumerable.Range(0, 5).Select(i => new Sprite { name = "Frame" + i }).ToArray());
 				set(result, "RaritySymbols", Enumerable.Range(0, 5).Select(i => new Sprite { name = "Symbol" + i }).ToArray());
 				set(result, "Nodes", Enumerable.Range(0, 6).Select(i => child(root, "Node" + i).AddComponent<ResultCatNode>()).ToList());
@@ -83,10 +101,10 @@ namespace Example
 				{
 					var info = Activator.CreateInstance(infoType, true);
 					// The new-cat animation lasts New_Cat_Get_Time (4.5 s), longer than a menu sound.
-					var animation = child(root, "NewCatAnimation" + i).AddComponent<Animation>();
+					var animation = hidden(child(root, "NewCatAnimation" + i)).AddComponent<Animation>();
 					animation.length = 4.5f;
 					set(info, "Animation", animation);
-					set(info, "NewCatImage", child(root, "NewCatImage" + i).AddComponent<Image>());
+					set(info, "NewCatImage", child(animation.gameObject, "NewCatImage" + i).AddComponent<Image>());
 					animations.SetValue(info, i);
 				}
 				set(result, "NewCatAnimations", animations);
@@ -122,6 +140,12 @@ namespace Example
 		{
 			var go = new GameObject(name);
 			go.transform.SetParent(parent.transform);
+			return go;
+		}
+
+		private static GameObject hidden(GameObject go)
+		{
+			go.SetActive(false);
 			return go;
 		}
 	}

@@ -706,10 +706,8 @@ namespace Zalriro
                 }
                 else
                 {
-                    // Both arrows are hidden even with several pages, so the click handlers below
-                    // are reachable only if something else shows them.
-                    this.LeftButton.gameObject.SetActive(false);
-                    this.RightButton.gameObject.SetActive(false);
+                    this.LeftButton.gameObject.SetActive(true);
+                    this.RightButton.gameObject.SetActive(true);
                     this.LeftButton.onClickAndSoundPlayAsObservable("Cursor")
                         .Subscribe(_ => { Pages = Mathf.Max(--Pages, 1); })
                         .AddTo(this);

@@ -706,9 +706,8 @@ namespace Zalriro {
 			LimitedCatFoodInfo = LimitedCatFood.createLimitedCatFood(response.LimitedCatFood);
 
 			RankingEventResult = response.RankingEventResult;
-			// The promotion list is reset on every login. It starts empty because LoginResponse
-			// does not fill it here.
-			myCommercialList = new List<CommercialEvent>();
+			// The promotion list is replaced on every login with the promotions the server returned.
+			myCommercialList = response.CommercialEvent.Select(x => new CommercialEvent { Id = x.Id, Title = x.Title, Description = x.Description }).ToList();
 
 			// Released stages and playable missions get new instances, which has the same effect
 			// on subscribers as the gift list above.

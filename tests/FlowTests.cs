@@ -19,6 +19,10 @@ namespace Zalriro.Tests
 
 		static bool shown(string name) => field<GameObject>(UnityEngine.Object.FindObjectOfType<GameResult>(), name).activeSelf;
 
+		/// <summary>Runs frames until the window is shown at full size, where its buttons can be hit.</summary>
+		static void opened(string window) =>
+			Assert.True(EngineHost.runUntil(() => shown(window) && field<GameObject>(UnityEngine.Object.FindObjectOfType<GameResult>(), window).transform.localScale == Vector3.one), window);
+
 		static JArray missions(params int[] difficulties) =>
 			new JArray(difficulties.Select(d => new JObject { ["MissionId"] = "MS001", ["Difficulty"] = d, ["NeedStamina"] = 5 }));
 
@@ -64,18 +68,18 @@ namespace Zalriro.Tests
 			}, ("CT0010005", 2), ("CT0010001", 1));
 			var result = UnityEngine.Object.FindObjectOfType<GameResult>();
 			var image = field<Image>(field<Array>(result, "NewCatAnimations").GetValue(0), "NewCatImage");
-			Assert.True(EngineHost.runUntil(() => !NowLoading.Instance.IsShown));
+			opened("LuckyChanceWindow");
 			Assert.True(TestGame.tap("PlayLuckyChance"));
 
 			var seen = timeline(menuButtonsOn,
 				("ad", () => Advertisement.ShowCount == 1),
 				("upload", () => gv.Instance.UserCats.ContainsKey("CT0010006")),
-				("hiscore", () => !shown("HiscoreWindow")),
+				("hiscore", () => shown("HiscoreWindow")),
 				("new5", () => image.sprite?.name == "CT0010005_Cat"),
 				("new6", () => image.sprite?.name == "CT0010006_Cat"),
-				("cats", () => !shown("GetCatsWindow")),
-				("bait", () => !shown("GetBaitWindow")),
-				("gauge", () => !shown("BeatGaugeUpPopUp")),
+				("cats", () => shown("GetCatsWindow")),
+				("bait", () => shown("GetBaitWindow")),
+				("gauge", () => shown("BeatGaugeUpPopUp")),
 				("levelup", () => TestGame.Dialog.IsOpen && TestGame.Dialog.TitleText == "び〜とレベルアップ"),
 				("unlock", () => TestGame.Dialog.IsOpen && TestGame.Dialog.MessageText.Contains("は〜ど")));
 			Assert.Equal(new[] { "ad", "upload", "hiscore", "new5", "new6", "cats", "bait", "gauge", "levelup", "unlock" }, seen);
@@ -91,6 +95,27 @@ namespace Zalriro.Tests
 
 			Assert.True(TestGame.tap("Back"));
 			Assert.True(EngineHost.runUntil(() => TestGame.Scene == "MainMenu"));
+		}
+
+		[Fact]
+		public void sevenCaughtCatsArePagedWithTheArrows()
+		{
+			var caught = Enumerable.Range(1, 7).Select(i => ("CT001000" + i, 1)).ToArray();
+			using var game = play(s =>
+			{
+				s["lotteryLuckyChance"]["IsLottery"] = false;
+				TestGame.login(s)["UserCats"] = new JArray(caught.Select(x => new JObject { ["Id"] = x.Item1, ["Count"] = 1 }));
+			}, caught);
+			opened("GetCatsWindow");
+			var nodes = field<List<ResultCatNode>>(UnityEngine.Object.FindObjectOfType<GameResult>(), "Nodes");
+			Assert.Equal("1/2", TestGame.text("Pagination"));
+			Assert.True(TestGame.tap("RightButton"));
+			EngineHost.step();
+			Assert.Equal("2/2", TestGame.text("Pagination"));
+			Assert.Equal(new[] { "CT0010007", null }, nodes.Take(2).Select(n => n.CatId));
+			Assert.True(TestGame.tap("LeftButton"));
+			EngineHost.step();
+			Assert.Equal("CT0010001", nodes[0].CatId);
 		}
 
 		[Theory]
@@ -130,8 +155,10 @@ namespace Zalriro.Tests
 		{
 			using var game = play(null, ("CT0010003", 1));
 			Advertisement.NextResult = ad;
-			Assert.True(EngineHost.runUntil(() => !NowLoading.Instance.IsShown));
+			opened("LuckyChanceWindow");
 			Assert.True(TestGame.tap(button));
+			EngineHost.run(12);
+			Assert.False(TestGame.tap(button), "a button on the vanished window was hit");
 			Assert.True(EngineHost.runUntil(() => gv.Instance.UserCats.ContainsKey("CT0010003")));
 			Assert.Equal(ads, Advertisement.ShowCount);
 			Assert.False(gv.Instance.UserCats.ContainsKey("CT0010005"));
@@ -143,7 +170,7 @@ namespace Zalriro.Tests
 		public void uploadErrorGoesBackAfterTheDialog(string code, string scene)
 		{
 			using var game = play(s => s["uploadMissionResult"] = new JObject { ["ErrorCode"] = code });
-			Assert.True(EngineHost.runUntil(() => !NowLoading.Instance.IsShown));
+			opened("LuckyChanceWindow");
 			TestGame.tap("BackButtonLuckyChance");
 			Assert.True(EngineHost.runUntil(() => TestGame.Dialog.IsOpen));
 			Assert.Equal("エラー", TestGame.Dialog.TitleText);

@@ -225,16 +225,19 @@ namespace Zalriro.Tests
 		}
 
 		[Fact]
-		public void openingPopupsShowRankingInviteAndReview()
+		public void openingPopupsShowRankingInvitePromotionAndReview()
 		{
 			using var game = menu(l =>
 			{
 				l["RankingEventResult"]["Rank"] = 0;
 				l["InviteRewardInfo"] = new JArray(new JObject());
 				l["IsShowReviewPopup"] = true;
+				l["CommercialEvent"] = promotion();
 			});
 			Assert.Equal(("イベントランキング報酬", "第1位にランクインしました。"), (Dialog.TitleText, Dialog.MessageText));
 			Assert.Equal("InviteReward", MenuController.Instance.ActiveMenuName);
+			tap("OkButton");
+			Assert.Equal(("お知らせ", "セール中"), (Dialog.TitleText, Dialog.MessageText));
 			tap("OkButton");
 			Assert.Equal("レビューキャンペーン", Dialog.TitleText);
 			Assert.True(active("YesButton"));
@@ -256,12 +259,15 @@ namespace Zalriro.Tests
 		[Theory]
 		[InlineData(0, true)]
 		[InlineData(1, false)]
-		public void inviteRewardOpensOnceAfterTutorial(int tutorialStep, bool opens)
+		public void inviteRewardAndPromotionOpenOnceAfterTutorial(int tutorialStep, bool opens)
 		{
-			using var game = menu(l => { l["InviteRewardInfo"] = new JArray(new JObject()); l["TutorialStep"] = tutorialStep; });
+			using var game = menu(l => { l["InviteRewardInfo"] = new JArray(new JObject()); l["TutorialStep"] = tutorialStep; l["CommercialEvent"] = promotion(); });
 			Assert.Equal(opens ? "InviteReward" : null, MenuController.Instance.ActiveMenuName);
+			Assert.Equal(opens, Dialog.IsOpen && Dialog.TitleText == "お知らせ");
+			tap("OkButton");
 			load("MainMenu");
 			Assert.Null(MenuController.Instance.ActiveMenuName);
+			Assert.False(Dialog.IsOpen && Dialog.TitleText == "お知らせ");
 		}
 
 		[Theory]

@@ -198,10 +198,9 @@ namespace Zalriro.Tests
 		[Fact]
 		public void commercialKeysHideUntilLoginOrForTheDay()
 		{
-			using var game = new TestGame().start();
+			using var game = new TestGame(s => TestGame.login(s)["CommercialEvent"] = TestGame.promotion()).start();
 			var g = gv.Instance;
 			g.Now = new DateTime(2020, 3, 1, 12, 0, 0);
-			Scenes.set(g, "myCommercialList", new List<gv.CommercialEvent> { new gv.CommercialEvent { Id = "CM1" } });
 			Assert.True(g.isDisplayCommercial("CM1"));
 			g.updateShowCommercialKey("CM1", false);
 			Assert.False(g.isDisplayCommercial("CM1"));

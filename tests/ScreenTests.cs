@@ -47,10 +47,8 @@ namespace Zalriro.Tests
 		[Fact]
 		public void prologueSecondTapDoesNothingAndClearsLoginPromotionKeys()
 		{
-			using var game = new TestGame().start();
+			using var game = new TestGame(s => TestGame.login(s)["CommercialEvent"] = TestGame.promotion()).start();
 			EngineHost.run(2);
-			var commercials = (List<gv.CommercialEvent>)typeof(gv).GetField("myCommercialList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gv.Instance);
-			commercials.Add(new gv.CommercialEvent { Id = "CM1" });
 			gv.Instance.updateShowCommercialKey("CM1", false);
 			Assert.False(gv.Instance.isDisplayCommercial("CM1"));
 			var next = UnityEngine.Object.FindObjectsOfType<Button>().First(x => x.name == "NextButton");
@@ -100,9 +98,8 @@ namespace Zalriro.Tests
 				Menu.popActiveMenu();
 				Assert.Equal("Options", Menu.ActiveMenuName);
 			}
-			Scenes.set(options.GetComponent<OptionsMenu>(), "Credit", "Music: Someone");
 			Assert.True(tapIn(options, "CreditButton"));
-			Assert.Equal(("クレジット", "Music: Someone"), (TestGame.Dialog.TitleText, TestGame.Dialog.MessageText));
+			Assert.Equal(("クレジット", "Music, art and program: the Zalriro team"), (TestGame.Dialog.TitleText, TestGame.Dialog.MessageText));
 			Assert.True(tapIn(options, "ContactButton"));
 			var url = Application.OpenedUrls.Single();
 			Assert.StartsWith("mailto:support@app-support.example?subject=", url);
@@ -168,16 +165,9 @@ namespace Zalriro.Tests
 
 		private static PopupCatDetail catDetail()
 		{
-			var root = popup("CatDetail");
-			var detail = root.AddComponent<PopupCatDetail>();
-			Sprite[] sprites(string name, int nullAt = -1) => Enumerable.Range(0, 16).Select(i => i == nullAt ? null : new Sprite { name = name + i }).ToArray();
-			Scenes.set(detail, "RareObjs", sprites("Rare"));
-			Scenes.set(detail, "RarityFrames", sprites("Frame"));
-			Scenes.set(detail, "RarityDecorations", sprites("Deco", 0));
-			Scenes.set(detail, "RaritySymbols", sprites("Symbol"));
 			popup("CatDetail").SetActive(true);
 			EngineHost.step();
-			return detail;
+			return popup("CatDetail").GetComponent<PopupCatDetail>();
 		}
 
 		private static T field<T>(PopupCatDetail detail, string name) =>
@@ -189,11 +179,13 @@ namespace Zalriro.Tests
 			using var game = mainMenu();
 			var detail = catDetail();
 			var cat = Resources.Load<CatInfo>("Assets/Cats/CT0010001/CatInfo");
+			// A rarity without a decoration has a null entry.
+			field<Sprite[]>(detail, "RarityDecorations")[cat.Rare - 1] = null;
 			detail.show(cat);
 			EngineHost.step();
 			Assert.Equal((cat.Name, cat.Description, "出会った数 : 3"), (field<Text>(detail, "Name").text, field<Text>(detail, "Description").text, field<Text>(detail, "Count").text));
-			Assert.Equal("Rare0", field<Image>(detail, "RarityImage").sprite.name);
-			Assert.Equal("Frame0", field<Image>(detail, "RarityFrame").sprite.name);
+			Assert.Equal("RareObjs" + (cat.Rare - 1), field<Image>(detail, "RarityImage").sprite.name);
+			Assert.Equal("RarityFrames" + (cat.Rare - 1), field<Image>(detail, "RarityFrame").sprite.name);
 			Assert.False(field<Image>(detail, "RarityDecoration").gameObject.activeSelf);
 			Assert.True(field<Image>(detail, "RaritySymbol").gameObject.activeSelf);
 			var cats = field<GameObject>(detail, "CatParent");
@@ -242,8 +234,9 @@ namespace Zalriro.Tests
 				LimitedCatFood = new RecoverStaminaResponse.LimitedCatFoodParam { EventId = "EV001", Count = 0 },
 			});
 			EngineHost.step();
-			Assert.Equal(("1,000個", "0個"), (TestGame.text("CatFood"), TestGame.text("LimitCatFood")));
+			Assert.Equal("1,000個", TestGame.text("CatFood"));
 			Assert.False(tapIn(status, "LimitCatFoodButton"));
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Text>(), x => x.name == "LimitCatFood");
 			gv.Instance.My.UserCatFood = 7;
 			EngineHost.step();
 			Assert.Equal("7個", TestGame.text("CatFood"));

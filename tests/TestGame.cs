@@ -26,6 +26,8 @@ namespace Zalriro.Tests
 		{
 			EngineHost.reset();
 			var state = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "state.json")));
+			// The example's promotion would open over every main menu; a test that wants one sets it.
+			login(state)["CommercialEvent"] = new JArray();
 			edit?.Invoke(state);
 			this.Server = new GameServerStandIn(state, 0);
 			this.Server.start();
@@ -35,6 +37,9 @@ namespace Zalriro.Tests
 
 		/// <summary>The login section of the state, for edits.</summary>
 		public static JObject login(JObject state) => (JObject)state["login"];
+
+		/// <summary>A login's promotion list with one promotion, CM1.</summary>
+		public static JArray promotion() => new JArray(new JObject { ["Id"] = "CM1", ["Title"] = "お知らせ", ["Description"] = "セール中" });
 
 		public static string Scene => SceneManager.GetActiveScene().name;
 

@@ -75,10 +75,14 @@ namespace UnityEngine.UI
 			set => this.m_OnClick = value;
 		}
 
-		/// <summary>Host side: a user's click; fires onClick only when the button is active, enabled and interactable.</summary>
+		/// <summary>
+		/// Host side: a user's click; fires onClick only when the button is active, enabled and
+		/// interactable, and neither it nor a parent is scaled to zero (nothing there can be hit).
+		/// </summary>
 		public bool click()
 		{
-			if (!this.isActiveAndEnabled || !this.interactable) return false;
+			var scale = this.transform.lossyScale;
+			if (!this.isActiveAndEnabled || !this.interactable || scale.x == 0 || scale.y == 0) return false;
 			EngineHost.guard(this.m_OnClick.Invoke, "onClick of " + this.name);
 			return true;
 		}

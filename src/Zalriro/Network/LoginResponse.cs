@@ -27,6 +27,7 @@ namespace Zalriro.Network
 		public PlayableMissionParam[] PlayableMission { get; set; }
 		public CampaignInfoParam[] CampaignInfo { get; set; }
 		public NewsParam[] News { get; set; }
+		public CommercialEventParam[] CommercialEvent { get; set; }
 		public InviteRewardInfoParam[] InviteRewardInfo { get; set; }
 		public EventInfoParam[] EventInfo { get; set; }
 		public UserEventInfoParam[] UserEventInfo { get; set; }
@@ -97,6 +98,16 @@ namespace Zalriro.Network
 			public string Title { get; set; }
 			public string Detail { get; set; }
 			public DateTime StartDate { get; set; }
+		}
+
+		/// <summary>
+		/// A promotion to show on the main menu.
+		/// </summary>
+		public class CommercialEventParam
+		{
+			public string Id { get; set; }
+			public string Title { get; set; }
+			public string Description { get; set; }
 		}
 
 		public class GiftParam : GiftParamBase { }
