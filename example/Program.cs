@@ -58,8 +58,28 @@ namespace Example
 
 		private static void tap(string name)
 		{
-			var button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(x => x.name == name);
+			var button = reachable().FirstOrDefault(x => x.name == name);
 			Console.WriteLine(button != null && button.click() ? "tapped " + name : "no active button " + name);
+		}
+
+		/// <summary>
+		/// The buttons a tap can hit: interactable and not scaled to zero. An open MessageBox covers
+		/// the screen, so then only its own buttons.
+		/// </summary>
+		private static Button[] reachable()
+		{
+			var dialog = UnityEngine.Object.FindObjectOfType<MessageBox>();
+			return UnityEngine.Object.FindObjectsOfType<Button>().Where(x => x.interactable && x.transform.lossyScale.x != 0 && x.transform.lossyScale.y != 0
+				&& (dialog == null || !dialog.IsOpen || isInside(x.transform, dialog.transform))).ToArray();
+		}
+
+		private static bool isInside(Transform child, Transform parent)
+		{
+			for (var t = child; t != null; t = t.parent)
+			{
+				if (t == parent) return true;
+			}
+			return false;
 		}
 
 		private static void show()
@@ -69,7 +89,7 @@ namespace Example
 			{
 				Console.WriteLine("  " + text.name + ": " + text.text.Replace("\n", " / "));
 			}
-			Console.WriteLine("  buttons: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Button>().Where(x => x.interactable).Select(x => x.name)));
+			Console.WriteLine("  buttons: " + string.Join(", ", reachable().Select(x => x.name)));
 			var dialog = UnityEngine.Object.FindObjectOfType<MessageBox>();
 			if (dialog != null && dialog.IsOpen)
 			{
