@@ -27,6 +27,8 @@ namespace Example
 			Scenes.registerAll();
 			SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("scene: " + scene.name);
 			SceneManager.LoadScene("Title");
+			// The Title logs in; on a busy machine the first answer can take longer than a settle.
+			EngineHost.runUntil(() => SceneManager.GetActiveScene().name is not ("" or "Title"));
 			settle();
 
 			string line;
