@@ -220,11 +220,10 @@ namespace Zalriro
 
         IObservable<Unit> showGetBaitCount()
         {
-            // The Tap sound plays even when no bait was earned and the window stays hidden.
             this.GetBaitWindow.SetActive(this.GetBaitCount > 0);
-            SoundPlayer.playMenuSFX("Tap", loop: false).Play();
             if (this.GetBaitCount > 0)
             {
+                SoundPlayer.playMenuSFX("Tap", loop: false).Play();
                 this.GetBaitWindow.SetScale(2f, 0f, 1f);
                 this.GetBaitWindow.ScaleTo(1f, 1f, 0.3f);
                 this.GetBaitsCount.text = "x" + this.GetBaitCount;
@@ -694,10 +693,12 @@ namespace Zalriro
             {
                 SoundPlayer.playMenuSFX("Tap", loop: false).Play();
                 Pages = 1;
-                // This is ceiling division: 13 cats with 6 per page gives 3 pages, and 12 gives 2.
-                var maxPageCount = (result.CatCount.Count % Page_Cat_Max == 0)
-                    ? result.CatCount.Count / Page_Cat_Max
-                    : result.CatCount.Count / Page_Cat_Max + 1;
+                // This is ceiling division over the caught cats and the lucky cats added after them:
+                // 13 cats with 6 per page gives 3 pages, and 12 gives 2.
+                var getCatCount = result.CatCount.Count + response.LuckyChanceCat.Count(x => !result.CatCount.ContainsKey(x.Id));
+                var maxPageCount = (getCatCount % Page_Cat_Max == 0)
+                    ? getCatCount / Page_Cat_Max
+                    : getCatCount / Page_Cat_Max + 1;
 
                 if (maxPageCount <= 1)
                 {

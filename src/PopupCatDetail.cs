@@ -116,8 +116,7 @@ namespace Zalriro
         {
             CatInfo = cat;
 
-            // Details fill in only for cats the user owns; otherwise the fields keep whatever they
-            // showed last.
+            // Details fill in only for cats the user owns; any other cat shows the secret overlay.
             if (gv.Instance.UserCats.ContainsKey(cat.Id))
             {
                 Name.text = cat.Name;
@@ -160,6 +159,10 @@ namespace Zalriro
                                     this.CatPool.clone(loaded.gameObject, count: 1, parent: this.CatParent);
                                     var newController = this.CatPool.find(x => x.TypeId == cat.Id);
                                     newController.transform.position = CatPosition.transform.position;
+                                    // A popup closed or showing another cat by now keeps the
+                                    // pooled cat hidden.
+                                    if (!this.gameObject.activeSelf || this.CatInfo != cat)
+                                        return;
                                     newController.gameObject.SetActive(true);
                                     this.ActiveCatAnimationController = newController;
                                 })
@@ -170,6 +173,15 @@ namespace Zalriro
                     controller.gameObject.SetActive(true);
                     this.ActiveCatAnimationController = controller;
                 }
+            }
+            else
+            {
+                Name.text = Description.text = Count.text = string.Empty;
+                RarityImage.gameObject.SetActive(false);
+                RarityFrame.gameObject.SetActive(false);
+                RarityDecoration.gameObject.SetActive(false);
+                RaritySymbol.gameObject.SetActive(false);
+                this.Secret.SetActive(true);
             }
         }
     }

@@ -45,6 +45,8 @@ namespace Zalriro
 			if (elements.Length != Headers.Length)
 			{
 				Debug.logger.Log(LogType.Error, "Elements length missmatch. ID: " + elements[0]);
+				// A missing cell reads as "-", the untranslated mark, so it falls back to Japanese.
+				elements = elements.Concat(Enumerable.Repeat("-", Math.Max(0, Headers.Length - elements.Length))).ToArray();
 			}
 			Debug.logger.Log("Insert Key: " + elements[(int) HeaderElements.Id]);
 			//escape.

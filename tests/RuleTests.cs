@@ -264,12 +264,13 @@ namespace Zalriro.Tests
 			try
 			{
 				Translator.clear();
-				Translator.loadFromTextAsset(new TextAsset("Id\tJapanese\tEnglish\r\nHELLO\tこんにちは\tHello\\nthere\r\nCAT\tねこ\t-\r\n"));
+				Translator.loadFromTextAsset(new TextAsset("Id\tJapanese\tEnglish\r\nHELLO\tこんにちは\tHello\\nthere\r\nCAT\tねこ\t-\r\nBIRD\tとり\r\n"));
 				Application.systemLanguage = SystemLanguage.Japanese;
 				Assert.Equal("こんにちは", Translator.get("HELLO"));
 				Application.systemLanguage = SystemLanguage.English;
 				Assert.Equal("Hello\nthere", Translator.get("HELLO"));
 				Assert.Equal("ねこ", Translator.get("CAT"));
+				Assert.Equal("とり", Translator.get("BIRD"));
 				Assert.Equal("DOG", Translator.get("DOG"));
 			}
 			finally

@@ -205,15 +205,19 @@ namespace Zalriro.Tests
 		}
 
 		[Fact]
-		public void catDetailKeepsFieldsForUnownedCat()
+		public void catDetailShowsSecretForUnownedCatAfterAnOwnedOne()
 		{
 			using var game = mainMenu();
 			var detail = catDetail();
 			detail.show(Resources.Load<CatInfo>("Assets/Cats/CT0010002/CatInfo"));
+			Assert.True(tapIn(detail.gameObject, "BackButton"));
+			catDetail();
 			detail.show(Resources.Load<CatInfo>("Assets/Cats/CT0010003/CatInfo"));
 			EngineHost.step();
-			Assert.Equal(Resources.Load<CatInfo>("Assets/Cats/CT0010002/CatInfo").Name, field<Text>(detail, "Name").text);
-			Assert.Equal("CT0010002", field<GameObject>(detail, "CatParent").GetComponentsInChildren<CatAnimationController>(true).Single().TypeId);
+			Assert.Equal(("", "", ""), (field<Text>(detail, "Name").text, field<Text>(detail, "Description").text, field<Text>(detail, "Count").text));
+			Assert.False(field<Image>(detail, "RarityImage").gameObject.activeSelf);
+			Assert.True(field<GameObject>(detail, "Secret").activeSelf);
+			Assert.False(field<GameObject>(detail, "CatParent").GetComponentsInChildren<CatAnimationController>(true).Single().gameObject.activeSelf);
 		}
 
 		[Fact]
